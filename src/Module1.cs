@@ -59,386 +59,386 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _amsg_exit(int p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, SetLastError = true),
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.StdCall, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void ReportError(string p0, Exception p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void ReportMessage(string p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void ClearErrorState();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void ChainException(Exception p0, Exception p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void RegisterUnloadHandler(EventHandler p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _cexit();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void terminate();
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.locale.facet* AcquireFacet(std.locale.facet* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* AssignString(std.ae* p0, std.ae* p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyString(std.ae* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* GetStringCStr(std.ae* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FreeNative(void* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void FreeFacetSlot(int p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void ReleaseFacetSlot(int p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.exception* CopyException(std.exception* p0, std.exception* p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void DestroyException(std.exception* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void abort();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encode_pointer(void* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _decode_pointer(void* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encoded_null();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint MeasureCString(sbyte* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     [return : MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool CompareKeys(int* p0, int* p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int GetLastErrorCode();
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     [return : MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool IsStreamGood(std.ios_base* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetStreamState(std.ios_base* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetStreamFlags(std.ios_base* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SetStreamFlags(std.ios_base* p0, int p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* GetStreamBuffer(std.ao* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetStringSize(std.ae* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetStringCapacity(std.ae* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void SetBufferState(std.ap* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.aq* GetBufferLocale(std.ap* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* GetStreamBufferBase(std.ao* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int PutCharacter(std.aq* p0, sbyte p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void FlushBuffer(std.aq* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.SwapSlotB* ConcatIterators(std.SwapSlotB* p0, std.SwapSlotB* p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ResetStreamBuffer(std.aq* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ao* GetStreamBufferFromStream(std.ap* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ClearStreamBuffer(std.ao* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int WriteBlock(std.aq* p0, sbyte* p1, int p2);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte ReadCharacter(std.ap* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* AllocNative(uint p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     [return : MarshalAs(UnmanagedType.U1)]
     public static extern bool HasPendingException();
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* GetExceptionMessage(std.exception* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ae* AssignString(std.ae* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CloseHandle(void* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("setupapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SetupDiEnumDeviceInterfaces(void* p0, _SP_DEVINFO_DATA* p1, _GUID* p2, uint p3,
         _SP_DEVICE_INTERFACE_DATA* p4);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("setupapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SetupDiGetDeviceInterfaceDetailA(void* p0, _SP_DEVICE_INTERFACE_DATA* p1,
         _SP_DEVICE_INTERFACE_DETAIL_DATA_A* p2, uint p3, uint* p4, _SP_DEVINFO_DATA* p5);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int DeviceIoControl(void* p0, uint p1, void* p2, uint p3, void* p4, uint p5, uint* p6,
         _OVERLAPPED* p7);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* memset(void* p0, int p1, uint p2);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("setupapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SetupDiDestroyDeviceInfoList(void* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetDriveTypeA(sbyte* p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* FindSubstring(sbyte* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint QueryDosDeviceA(sbyte* p0, sbyte* p1, uint p2);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("setupapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* SetupDiGetClassDevsA(_GUID* p0, sbyte* p1, HWND__* p2, uint p3);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4,
         uint p5, void* p6);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("setupapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint CM_Get_Device_IDA(uint p0, sbyte* p1, uint p2, uint p3);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetVersionExA(_OSVERSIONINFOA* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern uint GetLastError();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int strcpy_s(sbyte* p0, uint p1, sbyte* p2);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* strncpy(sbyte* p0, sbyte* p1, uint p2);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int isprint(int p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int tolower(int p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("user32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int MessageBoxA(HWND__* p0, sbyte* p1, sbyte* p2, uint p3);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int isalnum(int p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* malloc(uint p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* GetCurrentProcess();
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int isspace(int p0);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("iphlpapi.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint GetAdaptersInfo(_IP_ADAPTER_INFO* p0, uint* p1);
 
-    [DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
+    [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int strncmp(sbyte* p0, sbyte* p1, uint p2);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int SetPriorityClass(void* p0, uint p1);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe void GetSystemInfo(_SYSTEM_INFO* p0);
@@ -452,17 +452,17 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RSA_public_decrypt(int p0, byte* p1, byte* p2, openssl.rsa_st* p3, int p4);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("advapi32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RegCloseKey(HKEY__* p0);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("advapi32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RegOpenKeyExA(HKEY__* p0, sbyte* p1, uint p2, uint p3, HKEY__** p4);
 
-    [DllImport("", EntryPoint = "",
+    [DllImport("advapi32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
     public static extern unsafe int RegQueryValueExA(HKEY__* p0, sbyte* p1, uint* p2, uint* p3, byte* p4, uint* p5);
@@ -1125,6 +1125,52 @@ internal partial class Module1
         memoryStream.Seek(0L, SeekOrigin.Begin);
         byte[] bytes = sha256.ComputeHash(memoryStream);
         return EncodeProductKey(bytes, productId);
+    }
+
+    internal static string ComputeDriveMachineId(string productId, sbyte driveLetter)
+    {
+        return EncodeProductKey(HexToBytes(rv(driveLetter, "")), productId);
+    }
+
+    internal static int getHardDriveComputerID()
+    {
+        DriveInfo[] drives = DriveInfo.GetDrives();
+        for (int i = 0; i < drives.Length; i++)
+        {
+            if (drives[i].DriveType == DriveType.Fixed && drives[i].IsReady)
+            {
+                byte[] hash = new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(drives[i].DriveFormat + drives[i].TotalSize));
+                return BitConverter.ToInt32(hash, 0);
+            }
+        }
+        throw new IOException("No fixed drive found");
+    }
+
+    // the drive whose root begins with this letter, case aside; null when there is none
+    internal static DriveInfo FindDrive(char letter)
+    {
+        DriveInfo[] drives = DriveInfo.GetDrives();
+        for (int i = 0; i < drives.Length; i++)
+        {
+            if (char.ToUpperInvariant(drives[i].Name[0]) == char.ToUpperInvariant(letter))
+            {
+                return drives[i];
+            }
+        }
+        return null;
+    }
+
+    internal static string ru(string salt)
+    {
+        string computerId = ComputeMachineId("3");
+        return BytesToHex(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(computerId + salt)));
+    }
+
+    internal static string rv(sbyte driveLetter, string salt)
+    {
+        DriveInfo drive = FindDrive((char)driveLetter);
+        string volumeData = drive.VolumeLabel + drive.DriveFormat + drive.TotalSize;
+        return BytesToHex(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(volumeData + salt)));
     }
 
     internal static Assembly CompileSourceToAssembly(string code)

@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+// The C++ runtime's state and natives that Module1's start-up and exit helpers use, and the
+// module's own key and registry helpers of LoadLicenseAssembly and ReadRegistryString(Wow).
+internal partial class Module1
+{
+    internal enum __enative_startup_state
+    {
+        uninitialized
+    }
+
+    [FixedAddressValueType]
+    internal static uint __native_dllmain_reason = uint.MaxValue;
+
+    [FixedAddressValueType]
+    internal static uint __native_vcclrit_reason = uint.MaxValue;
+
+    [FixedAddressValueType]
+    internal static __enative_startup_state __native_startup_state;
+
+    [FixedAddressValueType]
+    internal static bool gq;
+
+    [FixedAddressValueType]
+    internal static bool gs;
+
+    [FixedAddressValueType]
+    internal static bool gr;
+
+    [FixedAddressValueType]
+    internal static bool hb;
+
+    [FixedAddressValueType]
+    internal static int gt;
+
+    [FixedAddressValueType]
+    internal static unsafe std._Fac_node* jc;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* ko;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* kp;
+
+    [FixedAddressValueType]
+    internal static uint kn;
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [return : MarshalAs(UnmanagedType.U1)]
+    public static extern bool no();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [return : MarshalAs(UnmanagedType.U1)]
+    public static extern bool np();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void ns();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void oj();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void og(d.LanguageSupport* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void _app_exit_callback();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void _exit_callback();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int _atexit_m_appdomain(delegate*<void> p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pp(std._Fac_node* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern object px();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void py();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void SetSharedValueInternal(object p0);
+
+    internal static unsafe openssl.rsa_st* rt(string keyFilename, [MarshalAs(UnmanagedType.U1)] bool isPrivate)
+    {
+        byte[] der = File.ReadAllBytes(keyFilename);
+        byte* keyData = CopyBytesToNative(der);
+        byte* cursor = keyData;
+        openssl.rsa_st* key;
+        if (isPrivate)
+        {
+            key = d2i_RSAPrivateKey(null, &cursor, der.Length);
+        }
+        else
+        {
+            key = d2i_RSAPublicKey(null, &cursor, der.Length);
+        }
+        FreeNative(keyData);
+        return key;
+    }
+
+    internal static byte[] rk(byte[] keyMaterial, byte[] registration)
+    {
+        byte[] keyAndIv = new byte[48];
+        for (int i = 0; i < keyAndIv.Length; i++)
+        {
+            keyAndIv[i] = (byte)(keyMaterial[i] ^ registration[i % registration.Length]);
+        }
+        return keyAndIv;
+    }
+
+    internal static unsafe string sc(HKEY__* hive, std.ae* keyName, protection.RegSAM view, std.ae* valueName)
+    {
+        const uint KEY_READ = 0x20019u;
+        HKEY__* key = null;
+        if (RegOpenKeyExA(hive, GetStringCStr(keyName), 0u, KEY_READ | (uint)view, &key) != 0)
+        {
+            return null;
+        }
+        string result = null;
+        sbyte* name = GetStringCStr(valueName);
+        uint size = 0u;
+        if (RegQueryValueExA(key, name, null, null, null, &size) == 0)
+        {
+            byte* data = (byte*)AllocNative(size + 1u);
+            if (RegQueryValueExA(key, name, null, null, data, &size) == 0)
+            {
+                data[size] = 0;
+                result = new string((sbyte*)data);
+            }
+            FreeNative(data);
+        }
+        RegCloseKey(key);
+        return result;
+    }
+}
