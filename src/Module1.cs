@@ -1696,7 +1696,7 @@ internal partial class Module1
         else
         {
             instance = assembly.CreateInstance(namespacename + "." + classname);
-            type = instance.GetType();
+            type = instance?.GetType();
         }
         if ((object)type == null)
         {

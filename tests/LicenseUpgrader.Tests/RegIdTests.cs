@@ -66,6 +66,13 @@ namespace LicenseUpgrader.Tests
             Assert.That(regId3.BackColor, Is.EqualTo(Color.Khaki));
         }
 
+        [Test]
+        public void InvokingAClassThatIsNotThereSaysNotFound()
+        {
+            Assert.That(() => Module1.InvokeMethodOrThrow(typeof(Module1).Assembly, "LicenseUpgrader", "NoSuchClass", "Run", false, new object[0]),
+                Throws.TypeOf<System.NotImplementedException>().With.Message.EqualTo("Run not found."));
+        }
+
         private static string ChangeDigit(string regId, int index)
         {
             char digit = regId[index] == '0' ? '1' : '0';
