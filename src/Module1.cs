@@ -1129,7 +1129,7 @@ internal partial class Module1
 
     internal static string ComputeDriveMachineId(string productId, sbyte driveLetter)
     {
-        return EncodeProductKey(HexToBytes(rv(driveLetter, "")), productId);
+        return EncodeProductKey(HexToBytes(ComputeDriveId(driveLetter, "")), productId);
     }
 
     internal static int getHardDriveComputerID()
@@ -1160,13 +1160,13 @@ internal partial class Module1
         return null;
     }
 
-    internal static string ru(string salt)
+    internal static string ComputeComputerId(string salt)
     {
         string computerId = ComputeMachineId("3");
         return BytesToHex(new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(computerId + salt)));
     }
 
-    internal static string rv(sbyte driveLetter, string salt)
+    internal static string ComputeDriveId(sbyte driveLetter, string salt)
     {
         DriveInfo drive = FindDrive((char)driveLetter);
         string volumeData = drive.VolumeLabel + drive.DriveFormat + drive.TotalSize;
@@ -1545,12 +1545,12 @@ internal partial class Module1
             {
                 driveLetter = (sbyte)AppDomain.CurrentDomain.BaseDirectory[0];
             }
-            string driveId = rv(driveLetter, salt);
+            string driveId = ComputeDriveId(driveLetter, salt);
             text += driveId;
         }
         else
         {
-            string computerId = ru(salt);
+            string computerId = ComputeComputerId(salt);
             text += computerId;
         }
         text = text.Substring(0, 64);
@@ -1708,11 +1708,11 @@ internal partial class Module1
 
     internal static unsafe string ReadRegistryString(HKEY__* inHive, std.ae* inKeyName, std.ae* inPropertyName)
     {
-        return sc(inHive, inKeyName, protection.RegSAM.WOW64_64Key, inPropertyName);
+        return ReadRegistryStringInView(inHive, inKeyName, protection.RegSAM.WOW64_64Key, inPropertyName);
     }
 
     internal static unsafe string ReadRegistryStringWow(HKEY__* inHive, std.ae* inKeyName, std.ae* inPropertyName)
     {
-        return sc(inHive, inKeyName, protection.RegSAM.WOW64_32Key, inPropertyName);
+        return ReadRegistryStringInView(inHive, inKeyName, protection.RegSAM.WOW64_32Key, inPropertyName);
     }
 }
