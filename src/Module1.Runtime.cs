@@ -23,48 +23,48 @@ internal partial class Module1
     internal static __enative_startup_state __native_startup_state;
 
     [FixedAddressValueType]
-    internal static bool gq;
+    internal static bool perProcessInitialized;
 
     [FixedAddressValueType]
-    internal static bool gs;
+    internal static bool nativeInitialized;
 
     [FixedAddressValueType]
-    internal static bool gr;
+    internal static bool startupFlag;
 
     [FixedAddressValueType]
-    internal static bool hb;
+    internal static bool nativeCrtStarted;
 
     [FixedAddressValueType]
-    internal static int gt;
+    internal static int loadedDomainCount;
 
     [FixedAddressValueType]
-    internal static unsafe std._Fac_node* jc;
+    internal static unsafe std._Fac_node* facetListHead;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* ko;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* kp;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
     [FixedAddressValueType]
-    internal static uint kn;
+    internal static uint __exit_list_size_m;
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [return : MarshalAs(UnmanagedType.U1)]
-    public static extern bool no();
+    public static extern bool HasPerProcessInitialization();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [return : MarshalAs(UnmanagedType.U1)]
-    public static extern bool np();
+    public static extern bool HasNativeInitialization();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern void ns();
+    public static extern void InitializeDefaultAppDomainInternal();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern void oj();
+    public static extern void UninitializeProcess();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void og(d.LanguageSupport* p0);
+    public static extern unsafe void InitializeModuleInternal(d.LanguageSupport* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void _app_exit_callback();
@@ -76,13 +76,13 @@ internal partial class Module1
     public static extern unsafe int _atexit_m_appdomain(delegate*<void> p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void pp(std._Fac_node* p0);
+    public static extern unsafe void FacetNodeDestructor(std._Fac_node* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern object px();
+    public static extern object GetSharedValueInternal();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern void py();
+    public static extern void FreeSharedValueInternal();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void SetSharedValueInternal(object p0);

@@ -495,12 +495,12 @@ internal partial class Module1
     [return : MarshalAs(UnmanagedType.U1)]
     internal static bool ShouldRunStartup()
     {
-        return no() && !gq ||
-               np() && !gs && __native_startup_state == __enative_startup_state.uninitialized;
+        return HasPerProcessInitialization() && !perProcessInitialized ||
+               HasNativeInitialization() && !nativeInitialized && __native_startup_state == __enative_startup_state.uninitialized;
     }
 
     [return : MarshalAs(UnmanagedType.U1)]
-    internal static bool GetStartupFlag() { return gr; }
+    internal static bool GetStartupFlag() { return startupFlag; }
 
     internal static void ResetExitRegistered() { exitRegistered = 0; }
 
@@ -516,14 +516,14 @@ internal partial class Module1
 
     internal static void ResetProgressStateB() { progressState = d.Progress.State.Uninitialized; }
 
-    internal static unsafe void ReportDefaultAppDomainFailure(d.LanguageSupport* support)
+    internal static unsafe void InitializeDefaultAppDomain(d.LanguageSupport* support)
     {
         SetHandleTarget((h*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        ns();
+        InitializeDefaultAppDomainInternal();
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void ReportUnloadRegistrationFailure(d.LanguageSupport* support)
+    internal static unsafe void RegisterUnloadEvents(d.LanguageSupport* support)
     {
         SetHandleTarget((h*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUnloadHandler(new EventHandler(OnAppExit));
@@ -534,14 +534,14 @@ internal partial class Module1
     internal static unsafe int RunExitCleanup(void* cookie)
     {
         _exit_callback();
-        gq = false;
-        if (hb)
+        perProcessInitialized = false;
+        if (nativeCrtStarted)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.uninitialized;
-            hb = false;
+            nativeCrtStarted = false;
         }
-        gs = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -551,11 +551,11 @@ internal partial class Module1
     {
         if (exitRegistered != 0 && Interlocked.Exchange(ref exitGuard, 1) == 0)
         {
-            bool isLast = Interlocked.Decrement(ref gt) == 0;
+            bool isLast = Interlocked.Decrement(ref loadedDomainCount) == 0;
             _app_exit_callback();
             if (isLast)
             {
-                oj();
+                UninitializeProcess();
             }
         }
     }
@@ -565,11 +565,11 @@ internal partial class Module1
     {
         try
         {
-            bool isLast = Interlocked.Decrement(ref gt) == 0;
+            bool isLast = Interlocked.Decrement(ref loadedDomainCount) == 0;
             RunAppExitCallback();
             if (isLast)
             {
-                oj();
+                UninitializeProcess();
             }
         }
         catch (Exception ex)
@@ -579,7 +579,7 @@ internal partial class Module1
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
-    internal static unsafe void RegisterModuleUnload(d.LanguageSupport* support)
+    internal static unsafe void InitializeModule(d.LanguageSupport* support)
     {
         bool registered = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -592,10 +592,10 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref gt);
+                Interlocked.Increment(ref loadedDomainCount);
                 registered = true;
             }
-            og(support);
+            InitializeModuleInternal(support);
         }
         catch (Exception ex)
         {
@@ -690,10 +690,10 @@ internal partial class Module1
                 FreeFacetSlot(cookie);
                 locked = true;
             }
-            while (jc != null)
+            while (facetListHead != null)
             {
-                std._Fac_node* node = jc;
-                jc = (std._Fac_node*)*(int*)jc;
+                std._Fac_node* node = facetListHead;
+                facetListHead = (std._Fac_node*)*(int*)facetListHead;
                 DestroyFacetNode(node, 1u);
             }
         }
@@ -708,7 +708,7 @@ internal partial class Module1
 
     internal static unsafe void* DestroyFacetNode(std._Fac_node* node, uint flags)
     {
-        pp(node);
+        FacetNodeDestructor(node);
         if ((flags & 1u) != 0)
         {
             delete(node);
@@ -718,7 +718,7 @@ internal partial class Module1
 
     internal static unsafe void AddFacetToList(std.locale.facet* facet)
     {
-        if (jc == null)
+        if (facetListHead == null)
         {
             _AtModuleExit_m(&_Fac_tidy_m);
         }
@@ -729,7 +729,7 @@ internal partial class Module1
         {
             if (node != null)
             {
-                *(int*)node = (int)jc;
+                *(int*)node = (int)facetListHead;
                 *(int*)((byte*)node + 4) = (int)facet;
                 result = node;
                 done = true;
@@ -747,7 +747,7 @@ internal partial class Module1
                 delete(node);
             }
         }
-        jc = result;
+        facetListHead = result;
     }
 
     [SpecialName]
@@ -775,7 +775,7 @@ internal partial class Module1
     [return : MarshalAs(UnmanagedType.U1)]
     internal static bool HasSharedValue()
     {
-        return px() != null;
+        return GetSharedValueInternal() != null;
     }
 
     [DebuggerStepThrough]
@@ -797,20 +797,20 @@ internal partial class Module1
         tlsRefCount--;
         if (tlsRefCount == 0)
         {
-            py();
+            FreeSharedValueInternal();
         }
     }
 
     [DebuggerStepThrough]
     internal static void LockSharedValue()
     {
-        Monitor.Enter(px());
+        Monitor.Enter(GetSharedValueInternal());
     }
 
     [DebuggerStepThrough]
     internal static void UnlockSharedValue()
     {
-        Monitor.Exit(px());
+        Monitor.Exit(GetSharedValueInternal());
     }
 
     [DebuggerStepThrough]
@@ -820,7 +820,7 @@ internal partial class Module1
         bool locked = false;
         if (HasSharedValue())
         {
-            Monitor.Enter(px());
+            Monitor.Enter(GetSharedValueInternal());
             locked = true;
         }
         return locked;
@@ -833,7 +833,7 @@ internal partial class Module1
         bool unlocked = false;
         if (HasSharedValue())
         {
-            Monitor.Exit(px());
+            Monitor.Exit(GetSharedValueInternal());
             unlocked = true;
         }
         return unlocked;
@@ -853,7 +853,7 @@ internal partial class Module1
         tlsRefCount--;
         if (tlsRefCount == 0)
         {
-            py();
+            FreeSharedValueInternal();
         }
     }
 
@@ -865,9 +865,9 @@ internal partial class Module1
         if (EnsureAndCheckShared() == expected)
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            ko = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-            kp = ko;
-            kn = 32u;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32u;
             result = 1;
         }
         return result;
