@@ -115,7 +115,7 @@ internal partial class Module1
         return keyAndIv;
     }
 
-    internal static unsafe string ReadRegistryStringInView(HKEY__* hive, std.ae* keyName, protection.RegSAM view, std.ae* valueName)
+    internal static unsafe string ReadRegistryStringInView(HKEY__* hive, std.basic_string* keyName, protection.RegSAM view, std.basic_string* valueName)
     {
         const uint KEY_READ = 0x20019u;
         HKEY__* key = null;

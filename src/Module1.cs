@@ -106,17 +106,17 @@ internal partial class Module1
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ae* AssignString(std.ae* p0, std.ae* p1);
+    public static extern unsafe std.basic_string* AssignString(std.basic_string* p0, std.basic_string* p1);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestroyString(std.ae* p0);
+    public static extern unsafe void DestroyString(std.basic_string* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte* GetStringCStr(std.ae* p0);
+    public static extern unsafe sbyte* GetStringCStr(std.basic_string* p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
@@ -204,42 +204,42 @@ internal partial class Module1
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* GetStreamBuffer(std.ao* p0);
+    public static extern unsafe std.basic_ostream* GetStreamBuffer(std.basic_ostream* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint GetStringSize(std.ae* p0);
+    public static extern unsafe uint GetStringSize(std.basic_string* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe uint GetStringCapacity(std.ae* p0);
+    public static extern unsafe uint GetStringCapacity(std.basic_string* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void SetBufferState(std.ap* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
+    public static extern unsafe void SetBufferState(std.basic_ios* p0, int p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.aq* GetBufferLocale(std.ap* p0);
+    public static extern unsafe std.basic_streambuf* GetBufferLocale(std.basic_ios* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* GetStreamBufferBase(std.ao* p0);
+    public static extern unsafe std.basic_ostream* GetStreamBufferBase(std.basic_ostream* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int PutCharacter(std.aq* p0, sbyte p1);
+    public static extern unsafe int PutCharacter(std.basic_streambuf* p0, sbyte p1);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void FlushBuffer(std.aq* p0);
+    public static extern unsafe void FlushBuffer(std.basic_streambuf* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
@@ -249,27 +249,27 @@ internal partial class Module1
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ResetStreamBuffer(std.aq* p0);
+    public static extern unsafe void ResetStreamBuffer(std.basic_streambuf* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ao* GetStreamBufferFromStream(std.ap* p0);
+    public static extern unsafe std.basic_ostream* GetStreamBufferFromStream(std.basic_ios* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void ClearStreamBuffer(std.ao* p0);
+    public static extern unsafe void ClearStreamBuffer(std.basic_ostream* p0);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int WriteBlock(std.aq* p0, sbyte* p1, int p2);
+    public static extern unsafe int WriteBlock(std.basic_streambuf* p0, sbyte* p1, int p2);
 
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe sbyte ReadCharacter(std.ap* p0);
+    public static extern unsafe sbyte ReadCharacter(std.basic_ios* p0);
 
     [DllImport("msvcr90.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true),
      MethodImpl(MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
@@ -308,7 +308,7 @@ internal partial class Module1
     [DllImport("msvcp90.dll",
         CallingConvention = CallingConvention.ThisCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
      SuppressUnmanagedCodeSecurity]
-    public static extern unsafe std.ae* AssignString(std.ae* p0, sbyte* p1);
+    public static extern unsafe std.basic_string* AssignString(std.basic_string* p0, sbyte* p1);
 
     [DllImport("kernel32.dll",
         CallingConvention = CallingConvention.StdCall, SetLastError = true), MethodImpl(MethodImplOptions.Unmanaged),
@@ -655,9 +655,9 @@ internal partial class Module1
     [SpecialName]
     internal static unsafe std._Container_base_aux* AssignContainerBase(std._Container_base_aux* target, std._Container_base_aux* source) { return target; }
 
-    internal static unsafe sbyte* GetLogicErrorMessage(std.logic_error* error) { return GetStringCStr((std.ae*)((byte*)error + 12)); }
+    internal static unsafe sbyte* GetLogicErrorMessage(std.logic_error* error) { return GetStringCStr((std.basic_string*)((byte*)error + 12)); }
 
-    internal static unsafe sbyte* GetRuntimeErrorMessage(std.runtime_error* error) { return GetStringCStr((std.ae*)((byte*)error + 12)); }
+    internal static unsafe sbyte* GetRuntimeErrorMessage(std.runtime_error* error) { return GetStringCStr((std.basic_string*)((byte*)error + 12)); }
 
     internal static unsafe void _AtModuleExit_m(delegate*<void> pf)
     {
@@ -1224,7 +1224,7 @@ internal partial class Module1
     }
 
     [return : MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsSentryOk(std.ao.sentry* sentry) { return *((byte*)sentry + 4) != 0; }
+    internal static unsafe bool IsSentryOk(std.basic_ostream.sentry* sentry) { return *((byte*)sentry + 4) != 0; }
 
     internal static unsafe int* MaxPointer(int* _Left, int* _Right) { return (*_Left >= *_Right) ? _Left : _Right; }
 
@@ -1706,12 +1706,12 @@ internal partial class Module1
         return method.Invoke(instance, args);
     }
 
-    internal static unsafe string ReadRegistryString(HKEY__* inHive, std.ae* inKeyName, std.ae* inPropertyName)
+    internal static unsafe string ReadRegistryString(HKEY__* inHive, std.basic_string* inKeyName, std.basic_string* inPropertyName)
     {
         return ReadRegistryStringInView(inHive, inKeyName, protection.RegSAM.WOW64_64Key, inPropertyName);
     }
 
-    internal static unsafe string ReadRegistryStringWow(HKEY__* inHive, std.ae* inKeyName, std.ae* inPropertyName)
+    internal static unsafe string ReadRegistryStringWow(HKEY__* inHive, std.basic_string* inKeyName, std.basic_string* inPropertyName)
     {
         return ReadRegistryStringInView(inHive, inKeyName, protection.RegSAM.WOW64_32Key, inPropertyName);
     }

@@ -3,20 +3,20 @@
 
 namespace std
 {
-    internal struct ae { }
+    internal struct basic_string { }
 
     internal struct exception { }
 
     internal struct ios_base { }
 
-    internal struct ao
+    internal struct basic_ostream
     {
         internal struct sentry { }
     }
 
-    internal struct ap { }
+    internal struct basic_ios { }
 
-    internal struct aq { }
+    internal struct basic_streambuf { }
 
     internal struct SwapSlotA { }
 
