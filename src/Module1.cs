@@ -635,21 +635,17 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe h* SetHandleTarget(h* handle, string t)
     {
-        h* result;
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
         gcHandle.Target = t;
-        result = handle;
-        return result;
+        return handle;
     }
 
     internal static unsafe string GetHandleString(h* handle)
     {
-        string result;
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
-        result = (string)gcHandle.Target;
-        return result;
+        return (string)gcHandle.Target;
     }
 
     [SpecialName]
@@ -759,7 +755,7 @@ internal partial class Module1
         if (tlsHandle != null)
         {
             IntPtr value = new IntPtr(tlsHandle);
-            return (ValueType)GCHandle.FromIntPtr(value);
+            return GCHandle.FromIntPtr(value);
         }
         return null;
     }
@@ -914,8 +910,7 @@ internal partial class Module1
 
     internal static unsafe byte[] CopyBytesFromNative(byte* b, int size)
     {
-        byte[] array = null;
-        array = new byte[size];
+        byte[] array = new byte[size];
         int i = 0;
         while (i < size)
         {
@@ -927,8 +922,7 @@ internal partial class Module1
 
     internal static byte[] ConcatByteArrays(byte[] b1, byte[] b2)
     {
-        byte[] array = null;
-        array = new byte[b1.Length + b2.Length];
+        byte[] array = new byte[b1.Length + b2.Length];
         int i;
         for (i = 0; i < b1.Length; i++)
         {
@@ -1055,8 +1049,7 @@ internal partial class Module1
         streamWriter.Close();
         cryptoStream.Close();
         memoryStream.Close();
-        byte[] result = memoryStream.ToArray();
-        return result;
+        return memoryStream.ToArray();
     }
 
     internal static string AesDecryptString(byte[] cipherText, byte[] key, byte[] iv)
@@ -1119,7 +1112,7 @@ internal partial class Module1
         catch (Exception ex)
         {
             Console.Write("DiskID error: ");
-            Console.WriteLine(ex.Message.ToString());
+            Console.WriteLine(ex.Message);
         }
         SHA256Managed sha256 = new SHA256Managed();
         memoryStream.Seek(0L, SeekOrigin.Begin);
@@ -1199,8 +1192,7 @@ internal partial class Module1
             }
             throw new Exception(stringBuilder.ToString());
         }
-        Assembly compiledAssembly = compilerResults.CompiledAssembly;
-        return compiledAssembly;
+        return compilerResults.CompiledAssembly;
     }
 
     internal static object InvokeAssemblyMethod(Assembly assembly, string namespacename, string classname, string functionname, [MarshalAs(UnmanagedType.U1)] bool isstatic, object[] args)
@@ -1380,12 +1372,10 @@ internal partial class Module1
     [STAThread]
     internal static int Main(string[] args)
     {
-        int result = 0;
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
         Application.Run(new LicenseUpgrader.Form1());
-        result = 0;
-        return result;
+        return 0;
     }
 
     internal static unsafe h* AllocHandleWithTarget(h* handle, string t)
@@ -1397,18 +1387,16 @@ internal partial class Module1
 
     internal static unsafe string GetHandleTarget(h* handle)
     {
-        string result;
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
-        result = (string)gcHandle.Target;
-        return result;
+        return (string)gcHandle.Target;
     }
 
     internal static void PrintBytes(byte[] ba)
     {
         for (int i = 0; i < ba.Length; i++)
         {
-            Console.Write((int)ba[i]);
+            Console.Write(ba[i]);
             Console.Write(" ");
         }
         Console.WriteLine();
@@ -1698,7 +1686,7 @@ internal partial class Module1
             instance = assembly.CreateInstance(namespacename + "." + classname);
             type = instance?.GetType();
         }
-        if ((object)type == null)
+        if (type == null)
         {
             throw new NotImplementedException(functionname + " not found.");
         }
