@@ -518,14 +518,14 @@ internal partial class Module1
 
     internal static unsafe void InitializeDefaultAppDomain(d.LanguageSupport* support)
     {
-        SetHandleTarget((h*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleTarget((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultAppDomainInternal();
     }
 
     [DebuggerStepThrough]
     internal static unsafe void RegisterUnloadEvents(d.LanguageSupport* support)
     {
-        SetHandleTarget((h*)support, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleTarget((gcroot*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUnloadHandler(new EventHandler(OnAppExit));
     }
 
@@ -585,7 +585,7 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetHandleTarget((h*)support, "The C++ module failed to load.\n");
+            SetHandleTarget((gcroot*)support, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -603,20 +603,20 @@ internal partial class Module1
             {
                 HandleInitFailure(support, ex);
             }
-            ReportError(GetHandleString((h*)support), ex);
+            ReportError(GetHandleString((gcroot*)support), ex);
         }
     }
 
     internal static unsafe d.LanguageSupport* InitHandleFromLanguage(d.LanguageSupport* support)
     {
-        AllocEmptyHandle((h*)support);
+        AllocEmptyHandle((gcroot*)support);
         return support;
     }
 
-    internal static unsafe void FreeHandleFromLanguage(d.LanguageSupport* support) { FreeHandle((h*)support); }
+    internal static unsafe void FreeHandleFromLanguage(d.LanguageSupport* support) { FreeHandle((gcroot*)support); }
 
     [DebuggerStepThrough]
-    internal static unsafe h* AllocEmptyHandle(h* handle)
+    internal static unsafe gcroot* AllocEmptyHandle(gcroot* handle)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(null);
         *(int*)handle = (int)value;
@@ -624,7 +624,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(h* handle)
+    internal static unsafe void FreeHandle(gcroot* handle)
     {
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
@@ -633,7 +633,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe h* SetHandleTarget(h* handle, string t)
+    internal static unsafe gcroot* SetHandleTarget(gcroot* handle, string t)
     {
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
@@ -641,7 +641,7 @@ internal partial class Module1
         return handle;
     }
 
-    internal static unsafe string GetHandleString(h* handle)
+    internal static unsafe string GetHandleString(gcroot* handle)
     {
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;
@@ -1378,14 +1378,14 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe h* AllocHandleWithTarget(h* handle, string t)
+    internal static unsafe gcroot* AllocHandleWithTarget(gcroot* handle, string t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(int*)handle = (int)value;
         return handle;
     }
 
-    internal static unsafe string GetHandleTarget(h* handle)
+    internal static unsafe string GetHandleTarget(gcroot* handle)
     {
         IntPtr value = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)value;

@@ -66,7 +66,7 @@ namespace protection
     }
 }
 
-internal struct h { }
+internal struct gcroot { }
 
 internal struct HKEY__ { }
 
